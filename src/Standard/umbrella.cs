@@ -178,6 +178,7 @@ namespace umbrellaCS
                     brollie.Delete();
                     umbHolding = false;
                     Manualmode = false;
+                    ManualUmbHold = false;
                     return;
                 }
                 if (!Manualmode)
@@ -204,6 +205,7 @@ namespace umbrellaCS
                     }
                     umbHolding = false;
                     Manualmode = false;
+                    ManualUmbHold = false;
                     return;
                 }
 
@@ -248,6 +250,7 @@ namespace umbrellaCS
                     brollie.NoLongerNeeded();
                     umbHolding = false;
                     Manualmode = false;
+                    ManualUmbHold = false;
                     return;
                 }
             }

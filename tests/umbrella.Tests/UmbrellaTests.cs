@@ -82,6 +82,12 @@ public class UmbrellaTests
         Assert.Empty(World.Objects);
         Assert.False(umbrella.Manualmode);
         Assert.DoesNotContain("umbrella_close", log.ToString());
+        Host.Set("vehicle", "false");
+        Host.Set("weather", "Raining");
+        Host.Run(8000);
+        Host.Press(Keys.U);
+        Host.Run(10000);
+        Assert.Empty(World.Objects);
     }
 
     [Fact]
