@@ -17,13 +17,13 @@ namespace umbrellaCS
         GTA.Object brollie = null;
         Model UmbrellaModel = "EC_CHAR_BROLLIE";
 
-        AnimationSet anim1 = new AnimationSet("amb@umbrella_close");
-        AnimationSet anim2 = new AnimationSet("amb@umbrella_f_fat");
-        AnimationSet anim3 = new AnimationSet("amb@umbrella_hold");
-        AnimationSet anim4 = new AnimationSet("amb@umbrella_idl_a");
-        AnimationSet anim5 = new AnimationSet("amb@umbrella_idl_b");
-        AnimationSet anim6 = new AnimationSet("amb@umbrella_open_a");
-        AnimationSet anim7 = new AnimationSet("amb@umbrella_open_b");
+        AnimationSet animClose = new AnimationSet("amb@umbrella_close");
+        AnimationSet animFFat = new AnimationSet("amb@umbrella_f_fat");
+        AnimationSet animHold = new AnimationSet("amb@umbrella_hold");
+        AnimationSet animIdlA = new AnimationSet("amb@umbrella_idl_a");
+        AnimationSet animIdlB = new AnimationSet("amb@umbrella_idl_b");
+        AnimationSet animOpenA = new AnimationSet("amb@umbrella_open_a");
+        AnimationSet animOpenB = new AnimationSet("amb@umbrella_open_b");
 
         AnimationFlags animflags = AnimationFlags.Unknown12
                                  | AnimationFlags.Unknown11
@@ -119,7 +119,7 @@ namespace umbrellaCS
         private void CloseUmb()
         {
             Player.Character.Task.ClearAll();
-            Player.Character.Animation.Play(anim2, "umbrella_close", 4.0f, animflags);
+            Player.Character.Animation.Play(animFFat, "umbrella_close", 4.0f, animflags);
             Wait(1000);
             brollie.Delete();
             umbHolding = false;
@@ -128,7 +128,7 @@ namespace umbrellaCS
         private void TakeUmbrella()
         {
             //傘を出す
-            Player.Character.Animation.Play(anim6, "stand_lookatsky", 4.0f, animflags);
+            Player.Character.Animation.Play(animOpenA, "stand_lookatsky", 4.0f, animflags);
             Wait(1000);
 
             if (RandomMode)
@@ -160,7 +160,7 @@ namespace umbrellaCS
                 brollie = World.CreateObject(UmbrellaModel, Player.Character.GetOffsetPosition(new Vector3(0.0f, 0.0f, -100.0f)));
                 Wait(50);
             }
-            Player.Character.Animation.Play(anim2, "umbrella_open", 2.0f, animflags);
+            Player.Character.Animation.Play(animFFat, "umbrella_open", 2.0f, animflags);
             Wait(500);
             brollie.AttachToPed(Player.Character, Bone.LeftHand, new Vector3(0.0f, 0.0f, 0.0f), new Vector3(0.0f, 0.0f, 0.0f));
             Wait(500);
@@ -218,12 +218,12 @@ namespace umbrellaCS
                 }
                 else if (umbcount == 0)
                 {
-                    Player.Character.Animation.Play(anim3, "walk_hold", 4.0f, animflags2); umbcount = 30;
+                    Player.Character.Animation.Play(animHold, "walk_hold", 4.0f, animflags2); umbcount = 30;
                     Wait(200);
                 }
                 else if (umbcount == 10)
                 {
-                    Player.Character.Animation.Play(anim5, "walk_lookaround", 0.5f, animflags2);
+                    Player.Character.Animation.Play(animIdlB, "walk_lookaround", 0.5f, animflags2);
                     umbcount--;
                     Wait(200);
                 }
