@@ -265,13 +265,13 @@ namespace umbrellaCS
         public ManualFuncton()
         {
             Interval = 3000;
-            KeyDown += CloseFuncton_KeyDown;
+            KeyDown += ManualFuncton_KeyDown;
         }
 
-        private void CloseFuncton_KeyDown(object sender, GTA.KeyEventArgs e)
+        private void ManualFuncton_KeyDown(object sender, GTA.KeyEventArgs e)
         {
-            Keys UK = Settings.GetValueKey("UMBRELLA_KEY", "CONFIG", Keys.U);
-            if (e.Key == UK)
+            Keys umbrellaKey = Settings.GetValueKey("UMBRELLA_KEY", "CONFIG", Keys.U);
+            if (e.Key == umbrellaKey)
             {
                 //傘を閉じる
 
