@@ -133,8 +133,7 @@ namespace umbrellaCS
 
             if (RandomMode)
             {
-                System.Random rnd = new System.Random();
-                UmbrellaModelNo = rnd.Next(1, 18);
+                UmbrellaModelNo = new Random().Next(1, 18);
                 if (UmbrellaModelNo == 1) { UmbrellaModel = "EC_CHAR_BROLLIE"; }
                 else if (UmbrellaModelNo == 2) { UmbrellaModel = "EC_CHAR_BROLLIE02"; }
                 else if (UmbrellaModelNo == 3) { UmbrellaModel = "EC_CHAR_BROLLIE03"; }
